@@ -105,28 +105,10 @@ namespace bringup
                             WindowStyle = ProcessWindowStyle.Hidden
                         }
                     };
+                    ps.Add(p);
                     printlog(item);
                 }
                 printlog(string.Format("args.length = {0}", args.Length));
-                try
-                {
-                    // Execute applications
-                    foreach (Process p in ps)
-                    {
-                        if (File.Exists(p.StartInfo.FileName))
-                        {
-                            printlog("start process: " + p.StartInfo.FileName);
-                            p.Start();
-                        }
-                        else
-                            printlog(p.StartInfo.FileName + " not found");
-                    }
-                }
-                catch (Exception ex)
-                {
-                    printlog(ex.Message);
-                    printlog(ex.StackTrace);
-                }
             }
             else // If there are no command line arguments passed
             {

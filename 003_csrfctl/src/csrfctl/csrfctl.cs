@@ -117,7 +117,7 @@ namespace csrfctl
                         cmd = eCMD._cmd_setwwan;
                         if (args.Length == 2)
                             {
-                            if (args[i + 1] == "test")
+                            if (args[i + 1] == "test" || args[i + 1] == "status")
                                 {
                                 cmd = eCMD._cmd_status;
                                 }
@@ -214,16 +214,18 @@ namespace csrfctl
                             getWWANlist();
                             break;
                         case eCMD._cmd_wwan1get:
+                            getWWANlist();
                             getWWAN1();
                             break;
                         case eCMD._cmd_wwan2get:
+                            getWWANlist();
                             getWWAN2();
                             break;
                         case eCMD._cmd_wwan1set:
                             setWWAN1(setwwan1);
                             break;
                         case eCMD._cmd_wwan2set:
-                            setWWAN1(setwwan2);
+                            setWWAN2(setwwan2);
                             break;
                         default:
                             ShowCommands();
@@ -435,7 +437,7 @@ namespace csrfctl
                                 }
                             // Stored as a string, which matches how the other values are read back
                             // through ToString().
-                            regkey.SetValue("WWAN_COUNT", caption.Count, RegistryValueKind.String);
+                            regkey.SetValue("WWAN_COUNT", caption.Count.ToString(), RegistryValueKind.String);
                             }
                         else
                             {
@@ -756,7 +758,8 @@ namespace csrfctl
 
         static void setWWAN2(bool blOnOff)
             {
-            // Relies on the mapping table already being filled. Nothing here fills it.
+            getWWANlist();
+
             MbnApi.MbnInterfaceManager objMbnInterfaceManager = new MbnApi.MbnInterfaceManager();
             MbnApi.IMbnInterface[] interfaceArray = objMbnInterfaceManager.GetInterfaces() as MbnApi.IMbnInterface[];
             foreach (MbnApi.IMbnInterface item in interfaceArray)

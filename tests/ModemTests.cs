@@ -9,14 +9,18 @@ namespace Tests
         static readonly string Wwanatcommand = WorkDir.Exe("006_MbnApi", "wwanatcommand");
         static readonly string Out = Path.Combine(WorkDir.Root, "stubs", "native", "out");
 
-        static WorkDir WithModems(out Proc com9, out Proc com16)
+        static WorkDir WithPreload()
         {
             var dir = new WorkDir();
             dir.Env["LD_PRELOAD"] = Path.Combine(Out, "libptyfix.so");
-            com9 = dir.Start(Path.Combine(Out, "modemstub"), "com9");
-            com16 = dir.Start(Path.Combine(Out, "modemstub"), "com16");
-            Assert.True(com9.WaitForOutput("listening com9") && com16.WaitForOutput("listening com16"));
             return dir;
+        }
+
+        static Proc Modem(WorkDir dir, string port)
+        {
+            var modem = dir.Start(Path.Combine(Out, "modemstub"), port);
+            Assert.True(modem.WaitForOutput("listening " + port), modem.Output);
+            return modem;
         }
 
         static int Run(WorkDir dir, out string output, params string[] args)
@@ -32,10 +36,9 @@ namespace Tests
         [Fact]
         public void SetsTheSimSlotAndReadsItBack()
         {
-            Proc com9, com16;
-            var dir = WithModems(out com9, out com16);
-            using (com9)
-            using (com16)
+            var dir = WithPreload();
+            using (var com9 = Modem(dir, "com9"))
+            using (var com16 = Modem(dir, "com16"))
             {
                 string output;
                 Assert.Equal(0, Run(dir, out output, "com9", "1"));
@@ -58,10 +61,8 @@ namespace Tests
         [Fact]
         public void InvalidSlotSendsNothing()
         {
-            Proc com9, com16;
-            var dir = WithModems(out com9, out com16);
-            using (com9)
-            using (com16)
+            var dir = WithPreload();
+            using (var com9 = Modem(dir, "com9"))
             {
                 string output;
                 Assert.Equal(0, Run(dir, out output, "com9", "x"));

@@ -17,12 +17,13 @@ namespace Tests
             var dir = new WorkDir(evleRenKey);
             dir.Write("radios.txt", "Bluetooth On bt0\nWiFi Off wlan0\nMobileBroadband On wwan0\nMobileBroadband Off wwan1\n");
             dir.Write("wmi_instances.txt", Sierra + "\n" + Sierra + " #2\n");
+            dir.Env["TUNS"] = "wwan0 wwan1";
             return dir;
         }
 
         static string Csrfctl(WorkDir dir, params string[] args)
         {
-            string command = "ip tuntap add wwan0 mode tun && ip tuntap add wwan1 mode tun && exec mono \"$0\" \"$@\"";
+            string command = "for t in $TUNS; do ip tuntap add $t mode tun || exit 1; done; exec mono \"$0\" \"$@\"";
             using (var run = dir.Start("unshare", new[] { "-n", "sh", "-c", command, WorkDir.Exe("003_csrfctl", "csrfctl") }.Concat(args).ToArray()))
             {
                 Assert.Equal(0, run.Exit(120));
@@ -70,8 +71,15 @@ namespace Tests
         public void WwanSlotStoresTheFlagAndAppliesEverySlot()
         {
             var dir = Device();
-            Assert.Contains("setWWANsetting set Cellular 2 1", Csrfctl(dir, "wwan", "1", "on"));
-            Assert.Contains("MobileBroadband On wwan0\nMobileBroadband On wwan1\n", Radios(dir));
+            // A third modem, from another maker, has no stored flag and is left as it is.
+            dir.Write("radios.txt", "MobileBroadband On wwan0\nMobileBroadband On wwan1\nMobileBroadband On wwan2\n");
+            string output = Csrfctl(dir, "wwan", "1", "off");
+            Assert.Contains("setWWANsetting set Cellular 2 0", output);
+            Assert.Equal("MobileBroadband On wwan0\nMobileBroadband Off wwan1\nMobileBroadband On wwan2\n", Radios(dir));
+            // The final status keeps the stored flag and prints it.
+            Assert.Equal("0", dir.Registry("Cellular 2"));
+            Assert.Contains("Cellular is ON", output);
+            Assert.Contains("Cellular 2 is OFF", output);
         }
 
         [Fact]
@@ -100,6 +108,13 @@ namespace Tests
             dir = Device();
             Assert.DoesNotContain("Exception", Csrfctl(dir, "wwan", "get2"));
             Assert.Equal("Off", dir.Registry("wwan1"));
+
+            // Rows keep interface order when only the first modem has a network interface.
+            dir = Device();
+            dir.Env["TUNS"] = "wwan0";
+            Csrfctl(dir, "wwan", "get1");
+            Assert.Equal("wwan0", dir.Registry("WWAN0"));
+            Assert.Equal("1", dir.Registry("wwan0"));
         }
 
         [Fact]

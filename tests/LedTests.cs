@@ -40,6 +40,16 @@ namespace Tests
         [Fact]
         public void MobileDataSwitchesWifiByTheRules()
         {
+            // At start, mobile data that is on turns Wi-Fi off, also when Wi-Fi comes first.
+            var start = new WorkDir();
+            start.Write(Ini, "[CSRFLEDCTL]\nWWANCLOSEWLAN=True\nWWANCLOSEANDOPENWLAN=False\nLOG=False\n");
+            start.Write("radios.txt", "WiFi On wlan0\nMobileBroadband On wwan0\n");
+            using (var run = start.Mono(CsRfLedCtl))
+            {
+                AwaitLed(start, "0x03");
+                Assert.Contains("WiFi Off wlan0", start.Read("radios.txt"));
+            }
+
             var dir = new WorkDir();
             dir.Write(Ini, "[CSRFLEDCTL]\nWWANCLOSEWLAN=True\nWWANCLOSEANDOPENWLAN=True\nLOG=True\n");
             dir.Write("radios.txt", "Bluetooth On bt0\nWiFi On wlan0\nMobileBroadband Off wwan0\n");

@@ -55,6 +55,10 @@ namespace Tests
                 string read = output.Trim();
                 Assert.Equal(read, dir.Registry("WWAN0Slot"));
                 Assert.Equal(100 + int.Parse(read), code);
+
+                Assert.Equal(0, Run(dir, out output, "COM9", "2"));
+                Assert.Contains("< AT!UIMS=2", com9.Output);
+                Assert.Equal("2", dir.Registry("WWAN0Slot"));
             }
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -70,6 +71,33 @@ namespace Tests
             {
                 Assert.Equal(0, run.Exit(20));
                 Assert.DoesNotContain("msg=", windows.Output);
+            }
+        }
+
+        [Fact]
+        public void ReloadDoesNotStartAProgramAgainWhileItRuns()
+        {
+            var dir = new WorkDir();
+            dir.Write(@"C:\Users\Public\EvleRen_config.ini",
+                "[EvleRen_Reload_config]\niRetryMax=6\niDelayTime=200\niStartDelayTime=100\nblShow=False\n");
+            // Where Mono starts C:\Program Files\...: programs that run a while and show no window.
+            string[] programs = { "/Program Files/EvleRen/EvleRen.exe", "/Program Files/HardButtonUtility/HardButtonUtility.exe" };
+            try
+            {
+                foreach (string program in programs)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(program));
+                    File.WriteAllText(program, "#!/bin/sh\necho \"$0\" >> started.txt\nexec sleep 10\n");
+                    Assert.Equal(0, dir.Start("chmod", "+x", program).Exit());
+                }
+                using (var run = dir.Mono(Reload))
+                    Assert.Equal(0, run.Exit(30));
+                Assert.Equal(programs, dir.Read("started.txt").Split('\n').Where(l => l != "").OrderBy(l => l));
+            }
+            finally
+            {
+                foreach (string program in programs)
+                    Directory.Delete(Path.GetDirectoryName(program), true);
             }
         }
 

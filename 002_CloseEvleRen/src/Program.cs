@@ -145,11 +145,15 @@ namespace CloseEvleRen {
 
         private static bool ScanEvleRen() {
             //程序是否允许多开
-            if (Mutex.TryOpenExisting(strMutexScanEvleRen, out mutexScanEvleRen) == false) {
-                mutexScanEvleRen = new Mutex(true, strMutexScanEvleRen);
+            // The mutex is opened or created once, not owned, and kept for the later scans.
+            if (mutexScanEvleRen == null && Mutex.TryOpenExisting(strMutexScanEvleRen, out mutexScanEvleRen) == false) {
+                mutexScanEvleRen = new Mutex(false, strMutexScanEvleRen);
             }
-            // Waits at most 200 ms for the shared ScanEvleRen mutex.
-            mutexScanEvleRen.WaitOne(200);
+            // Waits at most 200 ms for the shared ScanEvleRen mutex; a scan that does not get it
+            // finds nothing this time.
+            if (!mutexScanEvleRen.WaitOne(200)) {
+                return false;
+            }
 
             //查找DashON主窗口是否创建
             hwndTest = FindWindow(null, "MainDlg");

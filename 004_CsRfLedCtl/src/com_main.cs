@@ -7,6 +7,7 @@ using System.Text;
 using Ini;
 using PELSAZO;
 using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 
 namespace CsRfLedCtl
@@ -118,8 +119,10 @@ namespace CsRfLedCtl
 
             // Startup version of the "turn Wi-Fi back on" rule: if mobile data is already off and
             // the option is set, all Wi-Fi radios are asked to turn on. Status flags are read
-            // after this, so they may not yet show the result.
+            // after this, so they may not yet show the result. The mobile data flag is taken here,
+            // before the Wi-Fi check below, whatever order the radios come in.
             foreach (Radio radio in radio_wwan) { 
+                blWWAN_state = radio.State == RadioState.On ? true : false;
                 if(radio.State == RadioState.Off && blWWANCLOSEANDOPENWLAN)
                 {
                     foreach (Radio WiFi in radio_wifi) { 
@@ -128,9 +131,7 @@ namespace CsRfLedCtl
                 }
             }
 
-            // Order matters here: Wi-Fi is checked against blWWAN_state, which is set only when a
-            // mobile broadband radio is reached in this same loop. Unless that radio comes before
-            // the Wi-Fi radio, the shut-off below sees false.
+            // Wi-Fi is checked against blWWAN_state, which the loop above has already set.
             foreach (Radio radio in radios) {
                 if (radio.Kind == RadioKind.Bluetooth)
                 {
@@ -168,6 +169,7 @@ namespace CsRfLedCtl
             // releases the SDK.
             Console.ReadLine();
             IOControl.Uninitialize();
+            GC.KeepAlive(m);
         }
 
         private static void SystemEvents_PowerModeChanged(object sender, PowerModeChangedEventArgs e)
@@ -181,6 +183,9 @@ namespace CsRfLedCtl
             }
         }
 
+        // Radio events come on other threads than Main; one handler runs at a time, so the
+        // flags it reads and writes stay consistent.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         static void Input_StateChanged(Radio sender, object args)
         {
             try{
@@ -291,14 +296,15 @@ namespace CsRfLedCtl
                 throw;
             }
         }
+        // Lines come from Main and from the radio event threads; one writer at a time.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void printlog(string log)
         {
             try{
                 if(blLog)
                 {
-                    // The file is opened and closed for each line, with no sharing, so writes from
-                    // two event threads at once can fail, and the exception is thrown again to the
-                    // caller.
+                    // The file is opened and closed for each line, with no sharing; the method is
+                    // synchronized, so two threads never hold it at once.
                     FileStream fs = new FileStream(@"C:\Users\Public\CsRfLedCtl_log.txt", FileMode.Append, FileAccess.Write, FileShare.None);
                     StreamWriter sw = new StreamWriter(fs, Encoding.Default);
                     sw.WriteLine("[" + DateTime.Now.ToString() + "] : " + log);

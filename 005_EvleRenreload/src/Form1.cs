@@ -128,6 +128,10 @@ namespace EvleRen_reload
 
         void CheckEvleRen()
         {
+            // Each loop has its own window handle and its own started process.
+            IntPtr hwndTest;
+            Process process = null;
+
             // At most iRetryMax passes of iDelayTime ms each, so 100 × 2000 ms = 200 s with the
             // defaults.
             for (int i = 0; i < iRetryMax; i++)
@@ -142,7 +146,7 @@ namespace EvleRen_reload
 
                     // iRunCountCheck and iRunCount are fields shared by both loops, so finds from
                     // either window add to the same count, and three finds in total end a loop.
-                    iRunCountCheck++;
+                    Interlocked.Increment(ref iRunCountCheck);
                     if (iRunCountCheck >= 3)
                         break;
                 }
@@ -151,13 +155,14 @@ namespace EvleRen_reload
                     this.Invoke(new StringInvocation(this.printlog), new object[] { "EvleRen - Not found " + iRunCount.ToString() });
 
                     // iRunCount counts passes of both loops, not misses, so a restart is launched
-                    // only once at least two passes have run.
-                    if (iRunCount >= 2)
-                        new Process { StartInfo = { FileName = @"C:\Program Files\EvleRen\EvleRen.exe" } }.Start();
+                    // only once at least two passes have run, and only while no instance that this
+                    // loop started is still running.
+                    if (iRunCount >= 2 && (process == null || process.HasExited))
+                        process = Process.Start(@"C:\Program Files\EvleRen\EvleRen.exe");
                 }
 
 
-                iRunCount++;
+                Interlocked.Increment(ref iRunCount);
                 System.Threading.Thread.Sleep(iDelayTime);
             }
 
@@ -171,6 +176,8 @@ namespace EvleRen_reload
 
         void CheckHardButtonUtility()
         {
+            IntPtr hwndTest;
+            Process process = null;
             for (int i = 0; i < iRetryMax; i++)
             {                
                 hwndTest = User32_dll.FindWindow(null, "HARDBUTTON_UTIL_TRAY_WND");
@@ -179,7 +186,7 @@ namespace EvleRen_reload
                 {
                     this.Invoke(new StringInvocation(this.printlog), new object[] { "HardButtonUtility - found it" });
 
-                    iRunCountCheck++;
+                    Interlocked.Increment(ref iRunCountCheck);
                     if (iRunCountCheck >= 3)
                         break;
                 }
@@ -187,12 +194,12 @@ namespace EvleRen_reload
                 {
                     this.Invoke(new StringInvocation(this.printlog), new object[] { "HardButtonUtility - Not found " + iRunCount.ToString() });                    
 
-                    if (iRunCount >= 2)
-                        new Process { StartInfo = { FileName = @"C:\Program Files\HardButtonUtility\HardButtonUtility.exe" } }.Start();
+                    if (iRunCount >= 2 && (process == null || process.HasExited))
+                        process = Process.Start(@"C:\Program Files\HardButtonUtility\HardButtonUtility.exe");
                 }
 
 
-                iRunCount++;
+                Interlocked.Increment(ref iRunCount);
                 System.Threading.Thread.Sleep(iDelayTime);
             }
 

@@ -28,6 +28,9 @@ namespace MbnApi
                 throw new ArgumentException("No connection point for " + riid);
             ppCP = radioEvents;
         }
+
+        /// <summary>The declarations' placeholder for a native method that is not declared; never called.</summary>
+        void IMbnInterfaceManager._VtblGap1_1() { throw new NotSupportedException(); }
     }
 
     internal class MbnConnectionPoint : IConnectionPoint
@@ -40,6 +43,13 @@ namespace MbnApi
             pdwCookie = ++lastCookie;
             Sinks[pdwCookie] = (IMbnRadioEvents)pUnkSink;
         }
+
+        public void Unadvise(uint dwCookie)
+        {
+            Sinks.Remove(dwCookie);
+        }
+
+        void IConnectionPoint._VtblGap1_2() { throw new NotSupportedException(); }
     }
 
     internal class MbnInterface : IMbnInterface, IMbnRadio
@@ -55,6 +65,10 @@ namespace MbnApi
         }
 
         public string InterfaceID { get { return radio.Name; } }
+
+        void IMbnInterface._VtblGap1_2() { throw new NotSupportedException(); }
+
+        void IMbnRadio._VtblGap1_2() { throw new NotSupportedException(); }
 
         public MBN_READY_STATE GetReadyState()
         {

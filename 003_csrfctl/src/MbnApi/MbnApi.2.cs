@@ -16,6 +16,11 @@ namespace MbnApi
     public interface IMbnInterfaceManager
     {
         /// <summary>
+        /// Holds the slot of GetInterface, which comes before GetInterfaces in the native vtable.
+        /// </summary>
+        void _VtblGap1_1();
+
+        /// <summary>
         /// Members of an IUnknown-based COM interface map to native vtable slots by declaration
         /// order, so methods must not be reordered or inserted. The returned SAFEARRAY of IUnknown
         /// pointers arrives as an Array whose elements are cast to IMbnInterface.
@@ -34,6 +39,12 @@ namespace MbnApi
     [ComImport]
     public interface IMbnRadio
     {
+        /// <summary>
+        /// Holds the slots of the SoftwareRadioState and HardwareRadioState getters, which come
+        /// before SetSoftwareRadioState in the native vtable.
+        /// </summary>
+        void _VtblGap1_2();
+
         /// <summary>
         /// The request ID only correlates with the later OnSetSoftwareRadioStateComplete callback.
         /// Completion is reported asynchronously, not by this call returning.

@@ -15,11 +15,22 @@ namespace MbnApi
     public interface IConnectionPoint
         {
         /// <summary>
+        /// Holds the slots of GetConnectionInterface and GetConnectionPointContainer, which come
+        /// before Advise in the native vtable.
+        /// </summary>
+        void _VtblGap1_2();
+
+        /// <summary>
         /// Returns a cookie that identifies the advise registration.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
         void Advise([In][MarshalAs(UnmanagedType.IUnknown)] object pUnkSink, out uint pdwCookie);
 
+        /// <summary>
+        /// Ends the advise registration that the cookie identifies.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void Unadvise([In] uint dwCookie);
         }
 
     [Guid("DCBBBAB6-2001-4BBB-AAEE-338E368AF6FA")]
@@ -39,6 +50,12 @@ namespace MbnApi
             [return: MarshalAs(UnmanagedType.BStr)]
             get;
             }
+
+        /// <summary>
+        /// Holds the slots of GetInterfaceCapability and GetSubscriberInformation, which come
+        /// between the getter and GetReadyState in the native vtable.
+        /// </summary>
+        void _VtblGap1_2();
 
         [MethodImpl(MethodImplOptions.InternalCall)]
         MBN_READY_STATE GetReadyState();

@@ -51,6 +51,11 @@ namespace csrfctl
         static int iWWAN_count=0;
 
         /// <summary>
+        /// setBT and setWIFI re-issue a radio request every 100 ms, for at most this many tries.
+        /// </summary>
+        const int iRadioRetryMax = 100;
+
+        /// <summary>
         /// Created once in a static initializer, so the Mobile Broadband COM object is created
         /// before Main runs.
         /// </summary>
@@ -74,8 +79,8 @@ namespace csrfctl
 
         /// <summary>
         /// Arguments are scanned left to right, and a later keyword overwrites cmd. The value for a
-        /// keyword is read from args[i + 1] or args[i + 2]. Any text other than the listed
-        /// spellings of "on" counts as off.
+        /// keyword is read from args[i + 1] or args[i + 2]; "bt" or "wifi" with no value after it is
+        /// no keyword. Any text other than the listed spellings of "on" counts as off.
         /// </summary>
         static int Main(string[] args)
             {
@@ -88,7 +93,7 @@ namespace csrfctl
                         {
                         cmd = eCMD._cmd_now;
                         }
-                    else if (args[i] == "bt")
+                    else if (args[i] == "bt" && i + 1 < args.Length)
                         {
                         cmd = eCMD._cmd_setbt;
                         if (args[i + 1] == "on" || args[i + 1] == "ON" || args[i + 1] == "On")
@@ -100,7 +105,7 @@ namespace csrfctl
                             blSetBT = false;
                             }
                         }
-                    else if (args[i] == "wifi")
+                    else if (args[i] == "wifi" && i + 1 < args.Length)
                         {
                         cmd = eCMD._cmd_setwifi;
                         if (args[i + 1] == "on" || args[i + 1] == "ON" || args[i + 1] == "On")
@@ -410,16 +415,10 @@ namespace csrfctl
 
                             }
 
-                        // A missing WWAN_COUNT or any single-digit value from 0 to 9 takes this
-                        // branch, which rewrites the "Cellular" values to "1" and stores the WMI
-                        // device count. Only a count of 10 or more takes the else branch, which
-                        // reads the stored values back.
-                        if (regkey.GetValue("WWAN_COUNT") == null || regkey.GetValue("WWAN_COUNT").ToString() == "0"
-                            || regkey.GetValue("WWAN_COUNT").ToString() == "1" || regkey.GetValue("WWAN_COUNT").ToString() == "2"
-                            || regkey.GetValue("WWAN_COUNT").ToString() == "3" || regkey.GetValue("WWAN_COUNT").ToString() == "4"
-                            || regkey.GetValue("WWAN_COUNT").ToString() == "5" || regkey.GetValue("WWAN_COUNT").ToString() == "6"
-                            || regkey.GetValue("WWAN_COUNT").ToString() == "7" || regkey.GetValue("WWAN_COUNT").ToString() == "8"
-                            || regkey.GetValue("WWAN_COUNT").ToString() == "9")
+                        // A missing WWAN_COUNT, or one that differs from the WMI device count, takes
+                        // this branch, which seeds the "Cellular" values with "1" and stores the
+                        // count. Otherwise the else branch reads the stored values back.
+                        if (regkey.GetValue("WWAN_COUNT") == null || regkey.GetValue("WWAN_COUNT").ToString() != caption.Count.ToString())
                             {
                             foreach (int wwanNo in wwan_array)
                                 {
@@ -501,9 +500,9 @@ namespace csrfctl
                     if (input) // If it is set to true
                         {
                         // SetStateAsync is not awaited. The request is re-issued every 100 ms
-                        // until the cached state leaves Off, so this loop ends only when the radio
-                        // reports a change.
-                        while ((radio.State == RadioState.Off)) //Needs to retry as it truns on from on to off.
+                        // until the cached state leaves Off, at most iRadioRetryMax times, so a
+                        // radio that cannot be switched does not hang the program.
+                        for (int retry = 0; radio.State == RadioState.Off && retry < iRadioRetryMax; retry++) //Needs to retry as it truns on from on to off.
                             {
                             radio.SetStateAsync(RadioState.On);
                             System.Threading.Thread.Sleep(100);
@@ -511,7 +510,7 @@ namespace csrfctl
                         }
                     else
                         {
-                        while ((radio.State == RadioState.On)) //Needs to retry as it truns on from on to off.
+                        for (int retry = 0; radio.State == RadioState.On && retry < iRadioRetryMax; retry++) //Needs to retry as it truns on from on to off.
                             {
                             radio.SetStateAsync(RadioState.Off);
                             System.Threading.Thread.Sleep(100);
@@ -541,7 +540,7 @@ namespace csrfctl
                     {
                     if (input) // If it is set to true
                         {
-                        while ((radio.State == RadioState.Off)) //Needs to retry as it truns on from on to off.
+                        for (int retry = 0; radio.State == RadioState.Off && retry < iRadioRetryMax; retry++) //Needs to retry as it truns on from on to off.
                             {
                             radio.SetStateAsync(RadioState.On);
                             System.Threading.Thread.Sleep(100);
@@ -549,7 +548,7 @@ namespace csrfctl
                         }
                     else
                         {
-                        while ((radio.State == RadioState.On)) //Needs to retry as it truns on from on to off.
+                        for (int retry = 0; radio.State == RadioState.On && retry < iRadioRetryMax; retry++) //Needs to retry as it truns on from on to off.
                             {
                             radio.SetStateAsync(RadioState.Off);
                             System.Threading.Thread.Sleep(100);
@@ -633,13 +632,12 @@ namespace csrfctl
                                     {
                                     printlog("bingo");
                                     structWWANMappingTable tmp = wwanMappingtable[i];
-                                    // The updated row is moved to the end of the list, so row
-                                    // order after this loop differs from interface order.
-                                    wwanMappingtable.RemoveAt(i);
+                                    // The updated row stays in its place, so row order stays
+                                    // interface order.
                                     // The status becomes the RadioState name, "On" or "Off", which
                                     // getWWAN1 compares against.
                                     tmp.InterfaceStatus = radio.State.ToString();
-                                    wwanMappingtable.Add(tmp);
+                                    wwanMappingtable[i] = tmp;
                                     printlog("hello");
                                     }
                                 }
@@ -728,7 +726,7 @@ namespace csrfctl
                 if (item.InterfaceID == wwanMappingtable[0].InterfaceID)
                     {
                     // Registers an event sink on the radio-events connection point before the
-                    // state request is made. The returned cookie is kept only locally.
+                    // state request is made, and unregisters it with the cookie after the wait.
                     Guid guid = typeof(MbnApi.IMbnRadioEvents).GUID;
                     MbnApi.IConnectionPoint point;
                     objMbnInterfaceManager.FindConnectionPoint(ref guid, out point);
@@ -751,6 +749,7 @@ namespace csrfctl
                     // The request completes asynchronously. The 10-second pause gives the modem
                     // time to change before getWWAN1 reads the state back.
                     System.Threading.Thread.Sleep(10000);
+                    point.Unadvise(uCookie);
                     }
                 }
             getWWAN1();
@@ -786,6 +785,7 @@ namespace csrfctl
                         printlog("set off reqID: " + reqID.ToString());
                         }
                     System.Threading.Thread.Sleep(10000);
+                    point.Unadvise(uCookie);
                     }
                 }
             getWWAN2();
@@ -889,9 +889,9 @@ namespace csrfctl
             #endregion
 
             #region enable and disable WWAN interface
-            // Loops over the interfaces, not over the flags. More interfaces than stored flags
-            // throws IndexOutOfRangeException on reg_array[i].
-            for (int i = 0; i < interfaceArray.Length; i++)
+            // Loops over the interfaces that have a stored flag; an interface beyond the stored
+            // flags is left as it is.
+            for (int i = 0; i < interfaceArray.Length && i < reg_array.Length; i++)
                 {
                 //Access the instance in the array
                 MbnApi.IMbnInterface item = interfaceArray[i];
@@ -919,6 +919,7 @@ namespace csrfctl
                     }
                 // Waits 10 seconds per interface, so total time grows with the modem count.
                 System.Threading.Thread.Sleep(10000);
+                point.Unadvise(uCookie);
 
                 #endregion
                 }
@@ -942,11 +943,9 @@ namespace csrfctl
                         {
                         printlog("bingo");
                         structWWANMappingTable tmp = wwanMappingtable[i];
-                        // Moving a row to the end shifts the later rows down one index while i
-                        // keeps advancing.
-                        wwanMappingtable.RemoveAt(i);
+                        // The row is updated in its place, so every row is visited once.
                         tmp.ConnectName = adapter.Name;
-                        wwanMappingtable.Add(tmp);
+                        wwanMappingtable[i] = tmp;
                         printlog("hello");
                         }
                     }

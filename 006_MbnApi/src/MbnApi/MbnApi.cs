@@ -5,8 +5,9 @@ using System.Runtime.InteropServices;
 namespace MbnApi
 {
     /// <summary>
-    /// Only the methods this tool calls are declared; order in a COM interface declaration defines
-    /// its vtable, so adding members requires matching the native layout.
+    /// Only the methods this tool calls are declared, with a _VtblGap placeholder for the native
+    /// methods before them; order in a COM interface declaration defines its vtable, so adding
+    /// members requires matching the native layout.
     /// </summary>
     [GuidAttribute("DCBBBAB6-201B-4BBB-AAEE-338E368AF6FA")]
     [InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIUnknown)]
@@ -14,6 +15,11 @@ namespace MbnApi
 
     public interface IMbnInterfaceManager
     {
+        /// <summary>
+        /// Holds the slot of GetInterface, which comes before GetInterfaces in the native vtable.
+        /// </summary>
+        void _VtblGap1_1();
+
         /// <summary>
         /// The SAFEARRAY of IUnknown is marshalled into an Array that Program then casts to
         /// IMbnInterface[].
@@ -30,6 +36,12 @@ namespace MbnApi
 
     public interface IMbnInterface
     {
+        /// <summary>
+        /// Holds the slots of the InterfaceID getter, GetInterfaceCapability and
+        /// GetSubscriberInformation, which come before GetReadyState in the native vtable.
+        /// </summary>
+        void _VtblGap1_3();
+
         [MethodImplAttribute(MethodImplOptions.InternalCall)]
         MBN_READY_STATE GetReadyState();
 

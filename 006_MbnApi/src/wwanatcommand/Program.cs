@@ -74,9 +74,9 @@ namespace wwanatcommand
                 {
                     try//依照參數設定SIM卡槽設定
                     {
-                        // Unlike the get path, the port is not lower-cased here, so "COM9" matches
-                        // neither port check in SetWwanSIMSlot and nothing is sent.
-                        string port = args[0];
+                        // As on the get path, the port is lower-cased, so "COM9" matches the
+                        // "com9" check in SetWwanSIMSlot.
+                        string port = args[0].ToLower();
                         slot = args[1];
                         SetWwanSIMSlot(port, slot);
                     }

@@ -134,6 +134,9 @@ namespace Tests
         {
             var dir = Device();
             Assert.Contains("csrfctl.exe wwan status: scan WWAN status from OS", Csrfctl(dir));
+            // A wwan command that is not complete switches nothing.
+            Assert.Contains("csrfctl.exe wwan status: scan WWAN status from OS", Csrfctl(dir, "wwan", "1"));
+            Assert.Contains("MobileBroadband On wwan0\nMobileBroadband Off wwan1\n", Radios(dir));
         }
     }
 }

@@ -119,7 +119,8 @@ namespace csrfctl
                         }
                     else if(args[i].Contains("wwan"))
                         {
-                        cmd = eCMD._cmd_setwwan;
+                        // A wwan form that matches none of the branches below prints the usage.
+                        cmd = eCMD._cmd_other;
                         if (args.Length == 2)
                             {
                             if (args[i + 1] == "test" || args[i + 1] == "status")
@@ -172,6 +173,7 @@ namespace csrfctl
                                 // example, 2 becomes "Cellular 3"). A non-numeric n throws
                                 // FormatException here.
                                 iWWANIF = Int32.Parse(args[i + 1]);
+                                cmd = eCMD._cmd_setwwan;
                                 if (args[i + 2] == "on" || args[i + 2] == "ON" || args[i + 2] == "On")
                                     {
                                     blSetWWAN = true;

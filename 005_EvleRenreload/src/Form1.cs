@@ -12,7 +12,6 @@ namespace EvleRen_reload
         const int WM_CLOSE = 0x0010;
 
         string PATH = @"C:\Users\Public\EvleRen_config.ini";
-        IntPtr hwndTest;
         int iRunCountCheck;
         int iRunCount;
         int iRetryMax;

@@ -7,7 +7,7 @@ namespace Tests
     [Collection("X display")]
     public class BringupTests
     {
-        static readonly string Bringup = WorkDir.Exe("001_bringup", "bringup");
+        static readonly string Bringup = WorkDir.Exe("bringup");
 
         [Fact]
         public void StartsTheListedProgramsAndLogsTheMissingOne()

@@ -24,7 +24,7 @@ namespace Tests
         static string Csrfctl(WorkDir dir, params string[] args)
         {
             string command = "for t in $TUNS; do ip tuntap add $t mode tun || exit 1; done; exec mono \"$0\" \"$@\"";
-            using (var run = dir.Start("unshare", new[] { "-n", "sh", "-c", command, WorkDir.Exe("003_csrfctl", "csrfctl") }.Concat(args).ToArray()))
+            using (var run = dir.Start("unshare", new[] { "-n", "sh", "-c", command, WorkDir.Exe("csrfctl") }.Concat(args).ToArray()))
             {
                 Assert.Equal(0, run.Exit(120));
                 Assert.Contains("finished", run.Output);

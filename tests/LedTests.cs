@@ -8,7 +8,7 @@ namespace Tests
     public class LedTests
     {
         const string Ini = @"C:\Users\Public\CsRfLedCtl.ini";
-        static readonly string CsRfLedCtl = WorkDir.Exe("004_CsRfLedCtl", "CsRfLedCtl");
+        static readonly string CsRfLedCtl = WorkDir.Exe("CsRfLedCtl");
 
         static string LastLed(WorkDir dir)
         {

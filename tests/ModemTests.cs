@@ -6,7 +6,7 @@ namespace Tests
     /// <summary>wwanatcommand against the modem stand-in on com9 and com16.</summary>
     public class ModemTests
     {
-        static readonly string Wwanatcommand = WorkDir.Exe("006_MbnApi", "wwanatcommand");
+        static readonly string Wwanatcommand = WorkDir.Exe("wwanatcommand");
         static readonly string Out = Path.Combine(WorkDir.Root, "stubs", "native", "out");
 
         static WorkDir WithPreload()

@@ -49,10 +49,10 @@ namespace Tests
             return values.Elements("value").Where(v => (string)v.Attribute("name") == name).Select(v => v.Value).FirstOrDefault();
         }
 
-        /// <summary>Built program of a part, e.g. Exe("003_csrfctl", "csrfctl").</summary>
-        public static string Exe(string part, string program)
+        /// <summary>Built program, in the folder of its name, e.g. Exe("csrfctl").</summary>
+        public static string Exe(string program)
         {
-            return System.IO.Path.Combine(Root, part, "bin", Configuration, program + ".exe");
+            return System.IO.Path.Combine(Root, program, "bin", Configuration, program + ".exe");
         }
 
         public Proc Start(string fileName, params string[] args)

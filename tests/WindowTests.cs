@@ -8,8 +8,8 @@ namespace Tests
     [Collection("X display")]
     public class WindowTests
     {
-        static readonly string CloseEvleRen = WorkDir.Exe("002_CloseEvleRen", "CloseEvleRen");
-        static readonly string Reload = WorkDir.Exe("005_EvleRenreload", "EvleRen_reload");
+        static readonly string CloseEvleRen = WorkDir.Exe("CloseEvleRen");
+        static readonly string Reload = WorkDir.Exe("EvleRen_reload");
         static readonly string Windows = Path.Combine(WorkDir.Root, "stubs", "native", "out", "winstub");
 
         static Proc OpenWindows(WorkDir dir, params string[] titles)

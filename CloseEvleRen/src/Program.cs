@@ -52,8 +52,8 @@ namespace CloseEvleRen {
         [DllImport("user32.dll", SetLastError = true)]
         private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
 
-        private static IntPtr hwndTest;
-        private static IntPtr hwndTest2;
+        private static IntPtr hwndMainDlg;
+        private static IntPtr hwndTrayWnd;
 
 
         private const int WM_APP = 0x8000;
@@ -156,14 +156,14 @@ namespace CloseEvleRen {
             }
 
             //查找DashON主窗口是否创建
-            hwndTest = FindWindow(null, "MainDlg");
+            hwndMainDlg = FindWindow(null, "MainDlg");
             // Acts only when the main window exists and carries the topmost extended style.
-            if (hwndTest != IntPtr.Zero && IsWindowTopMost(hwndTest)) {
-                hwndTest2 = FindWindow(null, "UPANEL_TRAY_WND");
-                if (hwndTest2 != IntPtr.Zero) {
+            if (hwndMainDlg != IntPtr.Zero && IsWindowTopMost(hwndMainDlg)) {
+                hwndTrayWnd = FindWindow(null, "UPANEL_TRAY_WND");
+                if (hwndTrayWnd != IntPtr.Zero) {
                     // PostMessage does not wait for the tray window to handle the message. The
                     // sleep gives it time before the next scan.
-                    PostMessage(hwndTest2, SW_TO_MAIN_EXIT, 0, 0);
+                    PostMessage(hwndTrayWnd, SW_TO_MAIN_EXIT, 0, 0);
                     System.Threading.Thread.Sleep(currentXML.DelayTime);
                 }
                 mutexScanEvleRen.ReleaseMutex();

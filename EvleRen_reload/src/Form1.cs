@@ -22,8 +22,8 @@ namespace EvleRen_reload
 
         Mutex mutex = new Mutex();
 
-        System.Threading.Thread thread = null;
-        System.Threading.Thread thread1 = null;
+        System.Threading.Thread threadEvleRen = null;
+        System.Threading.Thread threadHardButtonUtility = null;
 
         IniFile EvleRen_config;
 
@@ -35,17 +35,17 @@ namespace EvleRen_reload
 
         void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {         
-            if (thread != null)
+            if (threadEvleRen != null)
             {
                 // Abort raises ThreadAbortException in a loop that is still sleeping or checking.
-                thread.Abort();
-                thread = null;
+                threadEvleRen.Abort();
+                threadEvleRen = null;
             }
 
-            if (thread1 != null)
+            if (threadHardButtonUtility != null)
             {
-                thread1.Abort();
-                thread1 = null;
+                threadHardButtonUtility.Abort();
+                threadHardButtonUtility = null;
             }
         }
 
@@ -74,52 +74,52 @@ namespace EvleRen_reload
             iDelayTime = int.Parse(EvleRen_config.IniReadValue("EvleRen_Reload_config", "iDelayTime"));
             iStartDelayTime = int.Parse(EvleRen_config.IniReadValue("EvleRen_Reload_config", "iStartDelayTime"));
             
-            if (thread != null)
+            if (threadEvleRen != null)
             {
-                thread.Abort();
-                thread = null;
+                threadEvleRen.Abort();
+                threadEvleRen = null;
             }
 
-            if (thread1 != null)
+            if (threadHardButtonUtility != null)
             {
-                thread1.Abort();
-                thread1 = null;
+                threadHardButtonUtility.Abort();
+                threadHardButtonUtility = null;
             }
 
-            thread = new Thread(new ThreadStart(CheckEvleRen));
-            thread.Name = "CheckEvleRen";
+            threadEvleRen = new Thread(new ThreadStart(CheckEvleRen));
+            threadEvleRen.Name = "CheckEvleRen";
 
-            thread1 = new Thread(new ThreadStart(CheckEvleRen));
-            thread1.Name = "CheckHardButtonUitlity";
+            threadHardButtonUtility = new Thread(new ThreadStart(CheckEvleRen));
+            threadHardButtonUtility.Name = "CheckHardButtonUitlity";
 
             // Blocks the UI thread for iStartDelayTime ms (10000 by default, so 10 s) before
             // either check starts.
             System.Threading.Thread.Sleep(iStartDelayTime);
 
-            if (thread != null)
+            if (threadEvleRen != null)
             {
-                // Here thread1 is replaced by a thread that runs CheckHardButtonUtility instead of
-                // CheckEvleRen.
-                thread1 = new Thread(new ThreadStart(CheckHardButtonUtility));
-                thread1.Name = "CheckHardButtonUitlity";
+                // Here threadHardButtonUtility is replaced by a thread that runs
+                // CheckHardButtonUtility instead of CheckEvleRen.
+                threadHardButtonUtility = new Thread(new ThreadStart(CheckHardButtonUtility));
+                threadHardButtonUtility.Name = "CheckHardButtonUitlity";
 
-                thread1.Start();
+                threadHardButtonUtility.Start();
             }
             else
             {
-                thread1.Start();
+                threadHardButtonUtility.Start();
             }
 
-            if (thread != null)
+            if (threadEvleRen != null)
             {              
-                thread = new Thread(new ThreadStart(CheckEvleRen));
-                thread.Name = "CheckEvleRen";
+                threadEvleRen = new Thread(new ThreadStart(CheckEvleRen));
+                threadEvleRen.Name = "CheckEvleRen";
 
-                thread.Start();                
+                threadEvleRen.Start();                
             }
              else
             {                
-                thread.Start();
+                threadEvleRen.Start();
             }
         }
 

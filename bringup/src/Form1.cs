@@ -41,7 +41,7 @@ namespace bringup
             /// <summary>
             /// The modification should be applied or not
             /// </summary>
-            public bool blEnalbe { get; set; } = true;
+            public bool blEnable { get; set; } = true;
         };
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace wwanatcommand
     {
         struct Modem
         {
-            public string Nmae;
+            public string Name;
             public string AttachedTo;
             public string PNPDeviceID;
             public string InterfaceID;
@@ -105,7 +105,7 @@ namespace wwanatcommand
                     string PNPDeviceID = ModemInfor["PNPDeviceID"].ToString();
 
                     var modem = new Modem();
-                    modem.Nmae = name;
+                    modem.Name = name;
                     modem.AttachedTo = attachedTo;
                     modem.PNPDeviceID = PNPDeviceID;
                     modems.Add(modem);
@@ -131,38 +131,38 @@ namespace wwanatcommand
                     {
                         string modemHeader = null;
                         string modemHeader_num = null;
-                        string niHeaderHeader = null;
-                        string niHeaderHeader_num = null;
+                        string niHeader = null;
+                        string niHeader_num = null;
                         try
                         {
-                            modemHeader = modems[i].Nmae.Split(' ')[0];
-                            if (modems[i].Nmae.Split('#').Length < 2)
+                            modemHeader = modems[i].Name.Split(' ')[0];
+                            if (modems[i].Name.Split('#').Length < 2)
                             {
                                 modemHeader_num = "0";
                             }
                             else
                             {
-                                modemHeader_num = modems[i].Nmae.Split('#')[1];
+                                modemHeader_num = modems[i].Name.Split('#')[1];
                             }
-                            niHeaderHeader = networkInterface.Description.Split(' ')[0];
+                            niHeader = networkInterface.Description.Split(' ')[0];
                             if (networkInterface.Description.Split('#').Length < 2)
                             {
-                                niHeaderHeader_num = "0";
+                                niHeader_num = "0";
                             }
                             else
                             {
-                                niHeaderHeader_num = networkInterface.Description.Split('#')[1];
+                                niHeader_num = networkInterface.Description.Split('#')[1];
                             }
                         }
                         catch (Exception error)
                         {
                             printlog("Get header and header_num fail");
-                            printlog("modems[i+1].Nmae: " + modems[i].Nmae);
+                            printlog("modems[i+1].Nmae: " + modems[i].Name);
                             printlog("networkInterface.Description" + networkInterface.Description);
                             return -1;
                         }
 
-                        if (modemHeader == niHeaderHeader && modemHeader_num == niHeaderHeader_num)
+                        if (modemHeader == niHeader && modemHeader_num == niHeader_num)
                         {
                             var modem = modems[i];
                             // Moving the matched entry to the end shifts later entries down by

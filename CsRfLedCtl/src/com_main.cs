@@ -157,10 +157,9 @@ namespace CsRfLedCtl
                     blWWAN_state = radio.State == RadioState.On ? true : false;
                 }
 
-                Radio state = radio;
                 // Every radio gets the same handler, so any state change in any kind of radio
                 // leads to a new LED byte.
-                state.StateChanged += Input_StateChanged;
+                radio.StateChanged += Input_StateChanged;
             }
 
             SetRFsetting();
@@ -222,8 +221,7 @@ namespace CsRfLedCtl
                     {
                         printlog("blWWANCLOSEWLAN turn off wifi");
                         foreach (Radio radio in radio_wifi) { 
-                            sender = radio;
-                            sender.SetStateAsync(RadioState.Off);
+                            radio.SetStateAsync(RadioState.Off);
                             blWIFIstatus = false;
                         }
                     }
@@ -233,8 +231,7 @@ namespace CsRfLedCtl
                     {
                         printlog("blWWANCLOSEANDOPENWLAN turn on wifi");
                         foreach (Radio radio in radio_wifi) { 
-                            sender = radio;
-                            sender.SetStateAsync(RadioState.On);
+                            radio.SetStateAsync(RadioState.On);
                             blWIFIstatus = true;
                         }
                     }
@@ -346,7 +343,7 @@ namespace Ini
             // value is cut short. A key that is missing gives an empty string, which TryParse does
             // not accept.
             StringBuilder temp = new StringBuilder(16383);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 16383, this.path);
+            GetPrivateProfileString(Section, Key, "", temp, 16383, this.path);
             return temp.ToString();
         }
     }

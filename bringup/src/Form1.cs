@@ -147,9 +147,7 @@ namespace bringup
 
                     if (File.Exists(strPath))
                     {
-                        FileStream fs1;
-                        fs1 = new FileStream(strPath, FileMode.Open);
-                        using (fs1)
+                        using (FileStream fs1 = new FileStream(strPath, FileMode.Open))
                         {
                             XmlSerializer deserializer = new XmlSerializer(typeof(infos));
                             current_infos = (infos)deserializer.Deserialize(fs1);

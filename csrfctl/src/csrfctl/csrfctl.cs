@@ -60,7 +60,7 @@ namespace csrfctl
         /// before Main runs.
         /// </summary>
         static MbnApi.MbnInterfaceManager mbnInfMgr = new MbnApi.MbnInterfaceManager();
-        static MbnApi.IMbnInterfaceManager mbnInfMgrInterface = mbnInfMgr as MbnApi.IMbnInterfaceManager;
+        static MbnApi.IMbnInterfaceManager mbnInfMgrInterface = mbnInfMgr;
         static List<string> strInterfaces = new List<string>();
 
         static List<Radio> radios;
@@ -485,7 +485,7 @@ namespace csrfctl
                     {
                     REG = REG + " " + (i + 1).ToString();
                     }
-                printlog(REG + " is " + ((reg_array[i].ToString() == "1") ? "ON" : "OFF"));
+                printlog(REG + " is " + ((reg_array[i] == 1) ? "ON" : "OFF"));
                 }
             }
         
@@ -962,8 +962,7 @@ namespace csrfctl
             {
             if (mbnInfMgrInterface != null)
                 {
-                object interfaces = mbnInfMgrInterface.GetInterfaces();
-                MbnApi.IMbnInterface[] interfaceArray = interfaces as MbnApi.IMbnInterface[];
+                MbnApi.IMbnInterface[] interfaceArray = mbnInfMgrInterface.GetInterfaces() as MbnApi.IMbnInterface[];
                 foreach (MbnApi.IMbnInterface item in interfaceArray)
                     {
                     InterfaceIDs.Add(item.InterfaceID);
@@ -980,7 +979,7 @@ namespace csrfctl
             int i = 0;
             foreach (string item in strInterfaces)
                 {
-                printlog(InterfaceIDs[i].ToString() + item);
+                printlog(InterfaceIDs[i] + item);
                 i++;
                 }
             }

@@ -61,8 +61,7 @@ namespace wwanatcommand
                     printlog(slot);
                     // OpenSubKey returns null when the key is absent, and SetValue would then
                     // throw; opening for write under HKLM needs elevation.
-                    RegistryKey DashONkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\EvleRen", true);
-                    using (DashONkey)
+                    using (RegistryKey DashONkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\EvleRen", true))
                     {
                         DashONkey.SetValue("WWAN0Slot", slot, RegistryValueKind.String);
                         Thread.Sleep(500);
@@ -82,7 +81,7 @@ namespace wwanatcommand
                     }
                     catch (Exception error)
                     {
-                        printlog("arg[0]=" + args[0].ToString() + ", arg[1]=" + args[1].ToString());
+                        printlog("arg[0]=" + args[0] + ", arg[1]=" + args[1]);
                         printlog("ex:" + error.ToString());
                         return returncode;
                     }
@@ -100,14 +99,10 @@ namespace wwanatcommand
                 {
                     // Any of these properties being null makes ToString throw, and nothing here
                     // catches that.
-                    string name = ModemInfor["Name"].ToString();
-                    string attachedTo = ModemInfor["AttachedTo"].ToString();
-                    string PNPDeviceID = ModemInfor["PNPDeviceID"].ToString();
-
                     var modem = new Modem();
-                    modem.Name = name;
-                    modem.AttachedTo = attachedTo;
-                    modem.PNPDeviceID = PNPDeviceID;
+                    modem.Name = ModemInfor["Name"].ToString();
+                    modem.AttachedTo = ModemInfor["AttachedTo"].ToString();
+                    modem.PNPDeviceID = ModemInfor["PNPDeviceID"].ToString();
                     modems.Add(modem);
                 }
             }
